@@ -1,0 +1,32 @@
+using System;
+using System.Windows.Forms;
+
+namespace ASCOM.MiroTo
+{
+    public partial class Form1 : Form
+    {
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        private void SetPosValue(double tempvalue)
+        {
+            // Invoke runs the text update on the thread that owns the form, which is shown from a
+            // pool thread.
+            this.Invoke(new Action(() => { this.txtpositiontarget.Text = tempvalue.ToString(); }));
+        }
+        private void SetPosValue2(double tempvalue)
+        {
+            this.Invoke(new Action(() => { this.txtpositionmechanical.Text = tempvalue.ToString(); }));
+        }
+        private void OnLoad(object sender, EventArgs e)
+        {
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+
+        }
+    }
+}
