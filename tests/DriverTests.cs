@@ -1,0 +1,44 @@
+using System.IO;
+using ASCOM.DeviceInterface;
+using ASCOM.Utilities;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ASCOM.MiroTo.Tests
+{
+    // What the driver does without a device.
+    public class DriverTests
+    {
+        [Fact]
+        public void RegisterThenUnregisterWithTheProfile()
+        {
+            string Registered()
+            {
+                using (var profile = new Profile { DeviceType = "Rotator" })
+                    return profile.GetValue("ASCOM.MiroTo.Rotator", "", "", null);
+            }
+            Rotator.RegisterASCOM(typeof(Rotator));
+            Assert.Equal("MiroTo Lite V4.3", Registered());
+            Rotator.UnregisterASCOM(typeof(Rotator));
+            Assert.Null(Registered());
+        }
+
+        [Fact]
+        public void CommandsNeedAConnectionAndActionsAreNotImplemented()
+        {
+            IRotatorV3 rotator = new Rotator();
+            Assert.Throws<NotConnectedException>(() => rotator.CommandBlind("x", false));
+            Assert.Throws<ActionNotImplementedException>(() => rotator.Action("x", ""));
+        }
+
+        [Fact]
+        public void SyncWrapsIntoOneTurn()
+        {
+            IRotatorV3 rotator = new Rotator();
+            rotator.Sync(370);
+            Assert.Equal(10, rotator.Position);
+            Assert.Equal(10, rotator.TargetPosition);
+        }
+    }
+}
