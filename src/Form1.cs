@@ -22,11 +22,20 @@ namespace ASCOM.MiroTo
         }
         private void OnLoad(object sender, EventArgs e)
         {
+            var timer = new System.Timers.Timer(250);
+            timer.Elapsed += (s, a) =>
+            {
+                SetPosValue(Rotator.rotatorPosition);
+                SetPosValue2(Rotator.mechanicalPosition);
+            };
+            this.FormClosed += (s, a) => timer.Stop();
+            timer.Start();
         }
 
         private void button1_Click(object sender, EventArgs e)
         {
-
+            // The next Position or MechanicalPosition read turns the rotator back to 0.
+            Rotator.GoZero = true;
         }
     }
 }

@@ -8,12 +8,13 @@ using Xunit;
 
 namespace ASCOM.MiroTo.Tests
 {
-    // The driver's jobs against the device stand-in, which run.sh starts behind /dev/ttyUSB47.
-    public class DeviceTests : IDisposable
+    // Each test connects a new Rotator to the device stand-in, which run.sh starts behind
+    // /dev/ttyUSB47, and disconnects it at the end.
+    public abstract class ConnectedRotator : IDisposable
     {
         protected readonly IRotatorV3 rotator = new Rotator();
 
-        public DeviceTests()
+        protected ConnectedRotator()
         {
             rotator.Connected = true;
             Assert.True(rotator.Connected);
@@ -28,7 +29,11 @@ namespace ASCOM.MiroTo.Tests
             double.Parse(File.ReadLines(Environment.GetEnvironmentVariable("MIROTO_DEVICE_LOG")).Last().Split(' ')[1], CultureInfo.InvariantCulture);
 
         protected static double Wrap(double angle) => (angle % 360 + 360) % 360;
+    }
 
+    // The driver's jobs.
+    public class DeviceTests : ConnectedRotator
+    {
         [Fact]
         public void ConnectFindsTheDeviceAndDisconnects()
         {
