@@ -99,6 +99,13 @@ namespace ASCOM.MiroTo
         #region Common properties and methods.
         public void SetupDialog()
         {
+            using (var F = new SetupDialogForm(tl))
+            {
+                if (F.ShowDialog() == DialogResult.OK)
+                {
+                    WriteProfile(); // Persist device configuration values to the ASCOM Profile store
+                }
+            }
         }
         
         public ArrayList SupportedActions
