@@ -1,4 +1,3 @@
-using System.IO;
 using ASCOM.DeviceInterface;
 using ASCOM.Utilities;
 using Xunit;

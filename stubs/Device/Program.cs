@@ -2,6 +2,7 @@
 // its replies on standard output; socat puts it behind a pseudo-terminal. Each turn's degrees also
 // go to standard error, so that a test can see how the motor turned.
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -16,10 +17,10 @@ namespace MiroToDevice
         const double StepsPerDegree = 1155;
         static readonly Stream Output = Console.OpenStandardOutput();
         static readonly object Gate = new object();
-        static Timer timer;
+        static Timer timer; // kept so that the running turn's timer is not collected
         static int turn;
         static bool turning;
-        static readonly System.Diagnostics.Stopwatch turnTime = new System.Diagnostics.Stopwatch();
+        static readonly Stopwatch turnTime = new Stopwatch();
         static double turnDegrees, msPerDegree;
 
         static void Main()
