@@ -1,5 +1,4 @@
 using ASCOM.DeviceInterface;
-using ASCOM.Utilities;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -12,15 +11,11 @@ namespace ASCOM.MiroTo.Tests
         [Fact]
         public void RegisterThenUnregisterWithTheProfile()
         {
-            string Registered()
-            {
-                using (var profile = new Profile { DeviceType = "Rotator" })
-                    return profile.GetValue("ASCOM.MiroTo.Rotator", "", "", null);
-            }
+            // The registered description is the driver's value under the empty name.
             Rotator.RegisterASCOM(typeof(Rotator));
-            Assert.Equal("MiroTo Lite V4.3", Registered());
+            Assert.Equal("MiroTo Lite V4.3", SetupDialogTests.Stored(""));
             Rotator.UnregisterASCOM(typeof(Rotator));
-            Assert.Null(Registered());
+            Assert.Null(SetupDialogTests.Stored(""));
         }
 
         [Fact]

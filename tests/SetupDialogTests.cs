@@ -10,9 +10,9 @@ namespace ASCOM.MiroTo.Tests
 {
     public class SetupDialogTests
     {
-        static readonly Profile profile = new Profile { DeviceType = "Rotator" };
+        internal static readonly Profile profile = new Profile { DeviceType = "Rotator" };
 
-        static string Stored(string name) => profile.GetValue("ASCOM.MiroTo.Rotator", name, "", null);
+        internal static string Stored(string name) => profile.GetValue("ASCOM.MiroTo.Rotator", name, "", null);
 
         // Opens the dialog, sets port 5 and Trace, and presses the button.
         static void SetUp(string button)
