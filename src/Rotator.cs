@@ -7,6 +7,7 @@ using ASCOM.DeviceInterface;
 using ASCOM.Utilities;
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -292,8 +293,16 @@ namespace ASCOM.MiroTo
                 }
                 else
                 {
-                    // M exists only after a successful connect.
-                    M.Close();
+                    // M exists only after a successful connect. It is closed on its own thread once
+                    // that thread has created its window.
+                    if (M.IsHandleCreated)
+                    {
+                        M.Invoke(new Action(M.Close));
+                    }
+                    else
+                    {
+                        M.Close();
+                    }
                     SP.Close();
                     LogMessage("Connected Set", "Disconnecting from port {0}", comPort);
                     objSerial.Connected = false;
@@ -454,7 +463,7 @@ namespace ASCOM.MiroTo
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
                     // The reported distance is cut to hundredths, toward zero: 12.3456 becomes
                     // 1234, and the division below turns it into 12.34.
-                    serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0]) * 100)).ToString();
+                    serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                     // The device reply replaces the loop's estimate: start position plus the
                     // signed reported distance plus positionx. Only rotatorPosition is wrapped
                     // afterwards; mechanicalPosition is left unwrapped in this method.
@@ -495,7 +504,7 @@ namespace ASCOM.MiroTo
                 string[] serialreceivestring;
 
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
-                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0]) * 100)).ToString();
+                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                 rotatorPosition = RotatorStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 mechanicalPosition = PAStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
@@ -560,7 +569,7 @@ namespace ASCOM.MiroTo
                 string[] serialreceivestring;
 
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
-                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0]) * 100)).ToString();
+                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                 rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
@@ -593,7 +602,7 @@ namespace ASCOM.MiroTo
                 string[] serialreceivestring;
 
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
-                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0]) * 100)).ToString();
+                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                 rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
@@ -794,7 +803,7 @@ namespace ASCOM.MiroTo
                 objSerial.ReceiveTimeout = 5;
                 string[] serialreceivestring;
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
-                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0]) * 100)).ToString();
+                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                 mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));
@@ -826,7 +835,7 @@ namespace ASCOM.MiroTo
                 objSerial.ReceiveTimeout = 5;
                 string[] serialreceivestring;
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
-                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0]) * 100)).ToString();
+                serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                 mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位
@@ -835,11 +844,9 @@ namespace ASCOM.MiroTo
                 objSerial.ClearBuffers();
 
             }
-            // After the speed branches, mechanicalPosition is wrapped into [0, 360).
-            // rotatorPosition is then set to the wrapped target, including any backlash added
-            // above, and this replaces the value taken from the reply.
+            // After the speed branches, both positions are wrapped into [0, 360).
             mechanicalPosition = (float)(astroUtilities.Range(mechanicalPosition, 0, true, 360, false));//转动到0位
-            rotatorPosition = (float)(astroUtilities.Range(Position, 0, true, 360, false));//转动到0位
+            rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位
         }
 
         // Sync - Implemented
@@ -988,7 +995,7 @@ namespace ASCOM.MiroTo
                 // These are the defaults when nothing is stored: not reversed, speed "2", backlash
                 // 0.5 degrees.
                 speed = driverProfile.GetValue(driverID, ASCOMspeed, string.Empty, "2");
-                backlash = Convert.ToDouble(driverProfile.GetValue(driverID, ASCOMbacklash, string.Empty, "0.5"));
+                backlash = Convert.ToDouble(driverProfile.GetValue(driverID, ASCOMbacklash, string.Empty, "0.5"), CultureInfo.InvariantCulture);
             }
         }
 
@@ -1022,15 +1029,19 @@ namespace ASCOM.MiroTo
         internal void WriteCustomization()
         {
             string temp;
-            // The stored reverse flag is derived from the coefficient. Only 1 writes "false";
-            // anything else, including an unset 0, writes "true".
+            // The stored reverse flag is derived from the coefficient: 1 writes "false" and -1
+            // writes "true". While it is unset (0) before the first connect, the stored text stays.
             if(reversecoefficient==1)
             {
                 temp = "false";
             }
-            else
+            else if (reversecoefficient == -1)
             {
                 temp = "true";
+            }
+            else
+            {
+                temp = ReverseStateRead;
             }
             
             using (Profile driverProfile = new Profile())
@@ -1038,7 +1049,7 @@ namespace ASCOM.MiroTo
                 driverProfile.DeviceType = "Rotator";
                 driverProfile.WriteValue(driverID, ASCOMreverse, temp);
                 driverProfile.WriteValue(driverID, ASCOMspeed, speed);
-                driverProfile.WriteValue(driverID, ASCOMbacklash, backlash.ToString());
+                driverProfile.WriteValue(driverID, ASCOMbacklash, backlash.ToString(CultureInfo.InvariantCulture));
             }
         }
 

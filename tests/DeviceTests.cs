@@ -46,7 +46,11 @@ namespace ASCOM.MiroTo.Tests
         public void Move()
         {
             float start = rotator.Position;
+            // Under a culture with a decimal comma, the device's dotted distance reads the same.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             rotator.Move(3);
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal(3, LastTurn());
             Assert.Equal(Wrap(start + 3), rotator.Position, 2);
         }
@@ -64,9 +68,12 @@ namespace ASCOM.MiroTo.Tests
         public void MoveMechanical()
         {
             float start = rotator.MechanicalPosition;
+            rotator.Sync(start + 100);
             rotator.MoveMechanical(start + 2);
             Assert.Equal(2, LastTurn());
             Assert.Equal(Wrap(start + 2), rotator.MechanicalPosition, 2);
+            // The sync offset stays.
+            Assert.Equal(Wrap(start + 102), rotator.Position, 2);
         }
 
         [Fact]

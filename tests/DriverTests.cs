@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using ASCOM.DeviceInterface;
 using Xunit;
 
@@ -33,6 +35,25 @@ namespace ASCOM.MiroTo.Tests
             rotator.Sync(370);
             Assert.Equal(10, rotator.Position);
             Assert.Equal(10, rotator.TargetPosition);
+        }
+
+        [Fact]
+        public void PositionReadBeforeConnectingKeepsTheStoredSettings()
+        {
+            SetupDialogTests.profile.WriteValue("ASCOM.MiroTo.Rotator", "false", "false");
+            // A new session, in its own domain so that nothing has set the reverse coefficient
+            // yet, under a culture with a decimal comma.
+            AppDomain session = AppDomain.CreateDomain("session", null, AppDomain.CurrentDomain.SetupInformation);
+            session.DoCallBack(ReadPositionUnderACommaCulture);
+            AppDomain.Unload(session);
+            Assert.Equal("false", SetupDialogTests.Stored("false"));
+            Assert.Equal("0.5", SetupDialogTests.Stored("0.5"));
+        }
+
+        static void ReadPositionUnderACommaCulture()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            _ = new Rotator().Position;
         }
     }
 }

@@ -31,5 +31,22 @@ namespace ASCOM.MiroTo.Tests
             Assert.Equal(0, rotator.Position);
             Assert.Equal(-2, LastTurn());
         }
+
+        [Fact]
+        public void DisconnectCallsTheWindowOnItsOwnThread()
+        {
+            rotator.Move(2);
+            // As under a debugger, a call into the window from another thread throws.
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                rotator.Connected = false;
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
+            Assert.False(rotator.Connected);
+        }
     }
 }
