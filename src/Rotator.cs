@@ -293,16 +293,10 @@ namespace ASCOM.MiroTo
                 }
                 else
                 {
-                    // M exists only after a successful connect. It is closed on its own thread once
-                    // that thread has created its window.
-                    if (M.IsHandleCreated)
-                    {
-                        M.Invoke(new Action(M.Close));
-                    }
-                    else
-                    {
-                        M.Close();
-                    }
+                    // M exists only after a successful connect. Its window is made by ShowDialog on a
+                    // pool thread, so the driver waits for it and closes it on that thread.
+                    SpinWait.SpinUntil(() => M.IsHandleCreated);
+                    M.Invoke(new Action(M.Close));
                     SP.Close();
                     LogMessage("Connected Set", "Disconnecting from port {0}", comPort);
                     objSerial.Connected = false;
