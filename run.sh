@@ -13,9 +13,11 @@ socat pty,rawer,ignoreeof,link=/dev/ttyUSB47 EXEC:"mono stubs/Device/bin/Debug/n
 trap 'kill $!; rm -rf "$data"' EXIT
 until [ -e /dev/ttyUSB47 ]; do sleep 0.1; done
 mono=(env LD_PRELOAD="$PWD/stubs/bin/modemlines.so" mono)
+# Without -noreset, Xvfb resets when its last client leaves, and a window opened during the reset fails.
+xvfb=(xvfb-run -a -s "-screen 0 1280x1024x24 -noreset")
 if [ "${1:-}" = test ]; then
-  XDG_DATA_HOME=$data xvfb-run -a "${mono[@]}" "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/MiroTo.Tests.dll
+  XDG_DATA_HOME=$data "${xvfb[@]}" "${mono[@]}" "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/MiroTo.Tests.dll
 else
-  [ -n "${DISPLAY:-}" ] || mono=(xvfb-run -a "${mono[@]}")
+  [ -n "${DISPLAY:-}" ] || mono=("${xvfb[@]}" "${mono[@]}")
   "${mono[@]}" example/bin/Debug/net48/MiroTo.Example.exe
 fi
