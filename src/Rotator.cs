@@ -40,7 +40,7 @@ namespace ASCOM.MiroTo
         internal static int reversecoefficient;
         internal static bool haltcommand = false;
         private bool Movingstate = false;
-        private Form1 M;
+        private Form1 statusWindow;
         internal static bool GoZero = false;
         internal static double backlash;
         internal static string speed;
@@ -265,7 +265,7 @@ namespace ASCOM.MiroTo
 
                     // The status form is shown on a pool thread so that this setter does not block
                     // on the modal dialog.
-                    OnTimedEvent3();
+                    ShowStatusWindow();
 
                     Application.DoEvents();
                     connectedState = true;
@@ -293,10 +293,11 @@ namespace ASCOM.MiroTo
                 }
                 else
                 {
-                    // M exists only after a successful connect. Its window is made by ShowDialog on a
-                    // pool thread, so the driver waits for it and closes it on that thread.
-                    SpinWait.SpinUntil(() => M.IsHandleCreated);
-                    M.Invoke(new Action(M.Close));
+                    // statusWindow exists only after a successful connect. Its window is made by
+                    // ShowDialog on a pool thread, so the driver waits for it and closes it on that
+                    // thread.
+                    SpinWait.SpinUntil(() => statusWindow.IsHandleCreated);
+                    statusWindow.Invoke(new Action(statusWindow.Close));
                     SP.Close();
                     LogMessage("Connected Set", "Disconnecting from port {0}", comPort);
                     objSerial.Connected = false;
@@ -307,11 +308,11 @@ namespace ASCOM.MiroTo
             }
 
         }
-        private void OnTimedEvent3()
+        private void ShowStatusWindow()
         {
-            M = new Form1();
+            statusWindow = new Form1();
 
-            Task.Run(() => M.ShowDialog());
+            Task.Run(() => statusWindow.ShowDialog());
         }
 
         public string Description
