@@ -16,7 +16,7 @@ namespace ASCOM.MiroTo
             // pool thread.
             this.Invoke(new Action(() => { this.txtpositiontarget.Text = tempvalue.ToString(); }));
         }
-        private void SetPosValue2(double tempvalue)
+        private void SetMechanicalPosValue(double tempvalue)
         {
             this.Invoke(new Action(() => { this.txtpositionmechanical.Text = tempvalue.ToString(); }));
         }
@@ -26,7 +26,7 @@ namespace ASCOM.MiroTo
             timer.Elapsed += (s, a) =>
             {
                 SetPosValue(Rotator.rotatorPosition);
-                SetPosValue2(Rotator.mechanicalPosition);
+                SetMechanicalPosValue(Rotator.mechanicalPosition);
             };
             this.FormClosed += (s, a) => timer.Stop();
             timer.Start();
