@@ -397,18 +397,18 @@ namespace ASCOM.MiroTo
         {
             
             haltcommand = false;
-            float positionx = 0;
+            float backlashCorrection = 0;
             float postemp = Position;
             //回差补偿
             if (((((Position * positionhistory) < 0) & Position > 0) == true))
             {
                 Position = Position + (float)(backlash);
-                positionx = -1 * (float)backlash;
+                backlashCorrection = -1 * (float)backlash;
             }
             if (((((Position * positionhistory) < 0) & Position < 0) == true))
             {
                 Position = Position - (float)(backlash);
-                positionx = (float)(backlash);
+                backlashCorrection = (float)(backlash);
             }
             //以上是回差补偿
             positionhistory = Position;
@@ -460,10 +460,10 @@ namespace ASCOM.MiroTo
                     // 1234, and the division below turns it into 12.34.
                     serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
                     // The device reply replaces the loop's estimate: start position plus the
-                    // signed reported distance plus positionx. Only rotatorPosition is wrapped
-                    // afterwards; mechanicalPosition is left unwrapped in this method.
-                    rotatorPosition = RotatorStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
-                mechanicalPosition = PAStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
+                    // signed reported distance plus backlashCorrection. Only rotatorPosition is
+                    // wrapped afterwards; mechanicalPosition is left unwrapped in this method.
+                    rotatorPosition = RotatorStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
+                mechanicalPosition = PAStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
                 // Range includes 0 and excludes 360, so -10 becomes 350 and 360 becomes 0.
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
                 Movingstate = false;
@@ -500,8 +500,8 @@ namespace ASCOM.MiroTo
 
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
                 serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
-                rotatorPosition = RotatorStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
-                mechanicalPosition = PAStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
+                rotatorPosition = RotatorStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
+                mechanicalPosition = PAStart + reversecoefficient*(float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
                 Movingstate = false;
                 WritePosition();
@@ -517,17 +517,17 @@ namespace ASCOM.MiroTo
             // displacement is taken before backlash is added and drives only the interim estimate.
             // No shortest path is chosen, so going from 350 to 10 turns -340 degrees.
             float displacement = Position - rotatorPosition;//求相对位置
-            float positionx = 0;
+            float backlashCorrection = 0;
             //回差补偿
             if (((((Position - rotatorPosition) * positionhistory) < 0) & (Position - rotatorPosition) > 0) == true)
             {
                 Position = Position + (float)(backlash);
-                positionx = -1 * (float)(backlash);
+                backlashCorrection = -1 * (float)(backlash);
             }
             if (((((Position - rotatorPosition) * positionhistory) < 0) & (Position - rotatorPosition) < 0) == true)
             {
                 Position = Position - (float)(backlash);
-                positionx = (float)(backlash);
+                backlashCorrection = (float)(backlash);
             }
             //以上是回差补偿
 
@@ -565,8 +565,8 @@ namespace ASCOM.MiroTo
 
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
                 serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
-                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
-                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
+                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
+                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
                 Movingstate = false;
                 WritePosition();
@@ -598,8 +598,8 @@ namespace ASCOM.MiroTo
 
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
                 serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
-                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
-                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
+                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
+                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位,GEM
                 Movingstate = false;
                 WritePosition();
@@ -752,18 +752,18 @@ namespace ASCOM.MiroTo
             float displacement = Position - mechanicalPosition;//求相对位移量
             haltcommand = false;
 
-            float positionx = 0;
+            float backlashCorrection = 0;
             tl.LogMessage("MoveMechanical", Position.ToString());
             //回差补偿
             if (((((Position - mechanicalPosition) * positionhistory) < 0) & (Position - mechanicalPosition) > 0) == true)
             {
                 Position = Position + (float)(backlash);
-                positionx = -1 * (float)(backlash);
+                backlashCorrection = -1 * (float)(backlash);
             }
             if (((((Position - mechanicalPosition) * positionhistory) < 0) & (Position - mechanicalPosition) < 0) == true)
             {
                 Position = Position - (float)(backlash);
-                positionx = (float)(backlash);
+                backlashCorrection = (float)(backlash);
             }
             //以上是回差补偿
 
@@ -799,8 +799,8 @@ namespace ASCOM.MiroTo
                 string[] serialreceivestring;
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
                 serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
-                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
-                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
+                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
+                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));
                 Movingstate = false;
                 WritePosition();
@@ -831,8 +831,8 @@ namespace ASCOM.MiroTo
                 string[] serialreceivestring;
                 serialreceivestring = objSerial.ReceiveTerminated("A").Split('A');
                 serialreceivestring[0] = ((int)(Convert.ToDouble(serialreceivestring[0], CultureInfo.InvariantCulture) * 100)).ToString();
-                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
-                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + positionx;
+                mechanicalPosition = PAStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
+                rotatorPosition = RotatorStart + reversecoefficient * (float)Convert.ToDouble(serialreceivestring[0]) / 100 + backlashCorrection;
                 rotatorPosition = (float)(astroUtilities.Range(rotatorPosition, 0, true, 360, false));//转动到0位
                 Movingstate = false;
                 WritePosition();
