@@ -178,8 +178,7 @@ namespace ASCOM.MiroTo
                     string[] ports = SerialPort.GetPortNames();
                     //遍历
 
-                    int num = ports.Length;
-                    for (int i = 0; num > i; i++)
+                    for (int i = 0; ports.Length > i; i++)
                     {
                         try {
                             SP.PortName = ports[i];  //从第一个串口开始遍历，打开
@@ -684,8 +683,7 @@ namespace ASCOM.MiroTo
         {
             get
             {
-                float StepSize = 10;
-                return StepSize;
+                return 10;
             }
         }
 
@@ -851,7 +849,6 @@ namespace ASCOM.MiroTo
             
             // Only rotatorPosition is synced, so the offset between it and mechanicalPosition
             // changes. Sync(370) stores 10. Nothing is written to the Profile here.
-            rotatorPosition = Position;
             rotatorPosition = (float)(astroUtilities.Range(Position, 0, true, 360, false));//转动到0位
         }
         #endregion
